@@ -30,14 +30,17 @@ namespace Solteria.Servicebook.Publisher
             var dir = Path.GetTempPath();
             var fileName = "Solteria.Servicebook.Publisher.log";
 
-            var l = new DelimitedListTraceListener(Path.Combine(dir, fileName))
+            // Trace.Listeners is process-wide: the listener, named after its file, is added once per
+            // process, however many instances are created.
+            if (Trace.Listeners[fileName] == null)
             {
-                Delimiter = "\t",
-                TraceOutputOptions = TraceOptions.DateTime
-            };
-            // Trace.Listeners is process-wide: each new instance adds another listener, so later
-            // lines are written once per instance created.
-            Trace.Listeners.Add(l);
+                var l = new DelimitedListTraceListener(Path.Combine(dir, fileName), fileName)
+                {
+                    Delimiter = "\t",
+                    TraceOutputOptions = TraceOptions.DateTime
+                };
+                Trace.Listeners.Add(l);
+            }
             // Flush every line so the log is complete even if the host process ends abruptly.
             Trace.AutoFlush = true;
 

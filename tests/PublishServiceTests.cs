@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -36,7 +37,10 @@ namespace Solteria.Servicebook.Publisher.Tests
         public void PublishIsTraced()
         {
             var message = "Zoë " + DateTime.Now.Ticks;
+            new PublishService();
+            var listeners = Trace.Listeners.Count;
             new PublishService().Publish(PublishService.StagingEnv, "SN1002", message);
+            Assert.Equal(listeners, Trace.Listeners.Count);
 
             var path = Path.Combine(Path.GetTempPath(), "Solteria.Servicebook.Publisher.log");
             using (var log = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
