@@ -34,12 +34,12 @@ namespace Solteria.Servicebook.Publisher
             // process, however many instances are created.
             if (Trace.Listeners[fileName] == null)
             {
-                var l = new DelimitedListTraceListener(Path.Combine(dir, fileName), fileName)
+                var listener = new DelimitedListTraceListener(Path.Combine(dir, fileName), fileName)
                 {
                     Delimiter = "\t",
                     TraceOutputOptions = TraceOptions.DateTime
                 };
-                Trace.Listeners.Add(l);
+                Trace.Listeners.Add(listener);
             }
             // Flush every line so the log is complete even if the host process ends abruptly.
             Trace.AutoFlush = true;
@@ -63,7 +63,7 @@ namespace Solteria.Servicebook.Publisher
             Trace.TraceInformation("Publishing payload: '{0}'", payload);
             Trace.TraceInformation("Publishing payload: '{0}'", GetStringBytes(payload));
 
-            var s = new InvokeRequest
+            var request = new InvokeRequest
             {
                 FunctionName = PublishFunctionName,
                 InvocationType = InvocationType.RequestResponse,
@@ -74,7 +74,7 @@ namespace Solteria.Servicebook.Publisher
             {
                 // RequestResponse makes Invoke wait for the function and return its reply in
                 // Payload.
-                var res = lambdaClient.Invoke(s);
+                var res = lambdaClient.Invoke(request);
                 var pr = GetPublishResponse(res);
                 Trace.TraceInformation("Got response: env='{0}', sn='{1}', message='{2}', success='{3}', error='{4}', endpoint_count='{5}'", pr.env, pr.sn, pr.message, pr.success, pr.error, pr.endpoint_count);
                 return pr;
